@@ -1,0 +1,6 @@
+namespace AlleRia.Graph.Domain;
+
+public interface IGraphContextFactory
+{
+    GraphContext CreateContext();
+}
