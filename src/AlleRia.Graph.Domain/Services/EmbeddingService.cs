@@ -1,4 +1,3 @@
-using AlleRia.Graph.Domain.Core;
 using AlleRia.Graph.Domain.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
