@@ -193,16 +193,17 @@ namespace AlleRia.Graph.Domain.Entities
                     return;
                 }
 
-                if (value != null && prop.PropertyType.IsEnum)
+                var propertyType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                if (value != null && propertyType.IsEnum)
                 {
-                    var enumValue = Enum.Parse(prop.PropertyType, value.ToString(), true);
+                    var enumValue = Enum.Parse(propertyType, value.ToString(), true);
                     prop.SetValue(this, enumValue);
                     return;
                 }
 
                 if (value is IConvertible)
                 {
-                    var converted = Convert.ChangeType(value, prop.PropertyType);
+                    var converted = Convert.ChangeType(value, propertyType);
                     prop.SetValue(this, converted);
                     return;
                 }
