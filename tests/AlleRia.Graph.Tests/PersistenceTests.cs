@@ -107,5 +107,12 @@ public class PersistenceTests
         Assert.Equal("secondary", backEdge.Properties["ROLE"]);
         Assert.Equal("2026", backEdge.Properties["Since"]);
         Assert.Equal(2, backEdge.EdgeProperties.Count);
+
+        back["Reviewer"] = "Ann";
+        backEdge.Properties = new() { ["Extra"] = "1" };
+        await read.SaveChangesAsync();
+        await using var again = GraphDatabase.NewContext();
+        Assert.Equal("Ann", (await again.Nodes.Include(n => n.Properties).SingleAsync(n => n.Id == node.Id))["Reviewer"]);
+        Assert.Equal(3, (await again.Edges.Include(e => e.EdgeProperties).SingleAsync(e => e.Id == edge.Id)).Properties.Count);
     }
 }

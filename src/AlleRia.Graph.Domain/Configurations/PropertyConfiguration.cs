@@ -16,6 +16,7 @@ public class PropertyConfiguration : IEntityTypeConfiguration<Property>
 
         // Primary key
         entity.HasKey(p => p.Id);
+        entity.Property(p => p.Id).ValueGeneratedNever();
 
         // Properties
         entity.Property(p => p.Discriminator)

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using AlleRia.TinyTools;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
@@ -171,6 +172,7 @@ Guidelines:
 
     private class UsageInfo
     {
+        [JsonPropertyName("total_tokens")]
         public int TotalTokens { get; set; }
     }
 }
