@@ -95,7 +95,7 @@ public class PersistenceTests
         Assert.Equal(12.5, back.Get<double>("Amount"));
         Assert.Equal(3, back.Get<int>("Position"));
         Assert.Equal("Budget", back.Get<string>("Name"));
-        Assert.Equal(NodeKinds.Default, back.Kind);
+        Assert.Equal(NodeKinds.Default, back.Get<NodeKinds?>("Kind"));
         Assert.Equal(string.Empty, back.Get<string>("Missing"));
         Assert.Null(back.Get<int?>("Missing"));
         Assert.True(back.TryGetValue("Title", out var title));

@@ -127,7 +127,7 @@ namespace AlleRia.Graph.Domain.Entities
                     return (T)(object)(System.Text.Json.JsonSerializer.Deserialize<float[]>(jsonString) ?? Array.Empty<float>());
                 }
 
-                return (T)Convert.ChangeType(val, typeof(T));
+                return (T)Convert.ChangeType(val, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
 
             var prop2 = Properties
