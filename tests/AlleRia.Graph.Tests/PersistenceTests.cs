@@ -110,8 +110,15 @@ public class PersistenceTests
 
         back["Reviewer"] = "Ann";
         backEdge.Properties = new() { ["Extra"] = "1" };
+        var target = await read.Nodes.SingleAsync(n => n.Id == Users.ThreadsHeaderId);
+        var added = new Edge { SourceId = back.Id, TargetId = target.Id, Label = "belongs.to" };
+        back.OutgoingEdges.Add(added);
+        var child = new Node { Name = "Tide Gauge East", TypeId = NodeTypes.Workspaces.Name };
+        back.Children.Add(child);
         await read.SaveChangesAsync();
         await using var again = GraphDatabase.NewContext();
+        Assert.Equal(back.Id, (await again.Edges.SingleAsync(e => e.Id == added.Id)).SourceId);
+        Assert.Equal(back.Id, (await again.Nodes.SingleAsync(n => n.Id == child.Id)).ParentId);
         Assert.Equal("Ann", (await again.Nodes.Include(n => n.Properties).SingleAsync(n => n.Id == node.Id))["Reviewer"]);
         Assert.Equal(3, (await again.Edges.Include(e => e.EdgeProperties).SingleAsync(e => e.Id == edge.Id)).Properties.Count);
     }

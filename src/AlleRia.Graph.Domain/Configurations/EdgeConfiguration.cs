@@ -14,6 +14,7 @@ public class EdgeConfiguration : IEntityTypeConfiguration<Edge>
     {
         entity.ToTable("Edges");
         entity.HasKey(e => e.Id);
+        entity.Property(e => e.Id).ValueGeneratedNever();
 
         entity.HasOne(e => e.Source)
             .WithMany(n => n.OutgoingEdges)

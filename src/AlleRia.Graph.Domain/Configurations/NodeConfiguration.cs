@@ -14,6 +14,7 @@ public class NodeConfiguration : IEntityTypeConfiguration<Node>
     {
         entity.ToTable("Nodes");
         entity.HasKey(n => n.Id);
+        entity.Property(n => n.Id).ValueGeneratedNever();
 
         entity.HasOne(n => n.Type)
             .WithMany(t => t.Nodes)
