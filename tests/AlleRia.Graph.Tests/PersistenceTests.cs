@@ -110,8 +110,7 @@ public class PersistenceTests
 
         back["Reviewer"] = "Ann";
         backEdge.Properties = new() { ["Extra"] = "1" };
-        var target = await read.Nodes.SingleAsync(n => n.Id == Users.ThreadsHeaderId);
-        var added = new Edge { SourceId = back.Id, TargetId = target.Id, Label = "belongs.to" };
+        var added = new Edge { SourceId = back.Id, TargetId = Users.ThreadsHeaderId, Label = "belongs.to" };
         back.OutgoingEdges.Add(added);
         var child = new Node { Name = "Tide Gauge East", TypeId = NodeTypes.Workspaces.Name };
         back.Children.Add(child);
