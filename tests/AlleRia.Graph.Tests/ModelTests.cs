@@ -77,6 +77,8 @@ public class ModelTests
 
         Assert.Null(await service.EmbedPropertyAsync(Prop("Empty")));
         Assert.Equal(2, await service.BatchEmbedPropertiesAsync(node.Properties, batchSize: 2));
+        var unsaved = new NodeProperty { Name = "Unsaved", Value = "never stored" };
+        Assert.Equal(1, await service.BatchEmbedPropertiesAsync([unsaved, Prop("Summary")]));
     }
 
     [Fact]

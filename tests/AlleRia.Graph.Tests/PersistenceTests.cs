@@ -65,6 +65,7 @@ public class PersistenceTests
     public async Task NodesAndEdgesKeepTheirPropertiesAcrossContexts()
     {
         var owner = Guid.NewGuid();
+        var rule = Guid.NewGuid();
         Node node;
         Edge edge;
         await using (var context = await GraphDatabase.SeededContextAsync())
@@ -77,6 +78,8 @@ public class PersistenceTests
             node.Set("Position", "3");
             node.Set("Kind", NodeKinds.Default);
             node["title"] = "Q4 budget";
+            node.Properties.Add(new NodeProperty { Name = "Draft", Value = "old", IsActive = false });
+            context.Set<Rule>().Add(new Rule { Id = rule, Name = "Info", Severity = RuleSeverity.Info, ScopeId = 1, RuleTypeId = 1 });
             var header = await context.Nodes.SingleAsync(n => n.Id == Users.WorkspacesHeaderId);
             edge = context.Link(header, "has.child", node);
             edge.Properties = new() { ["Role"] = "primary" };
@@ -101,6 +104,10 @@ public class PersistenceTests
         Assert.True(back.TryGetValue("Title", out var title));
         Assert.Equal("Q4 budget", title);
         Assert.False(back.TryGetValue("Missing", out _));
+        Assert.Null(back["Draft"]);
+        back["Draft"] = "new";
+        Assert.Equal("new", back["Draft"]);
+        Assert.Equal(RuleSeverity.Info.Value, (await read.Set<Rule>().SingleAsync(r => r.Id == rule)).Severity);
 
         var backEdge = await read.Edges.Include(e => e.EdgeProperties).SingleAsync(e => e.Id == edge.Id);
         Assert.All(backEdge.EdgeProperties, p => Assert.IsType<EdgeProperty>(p));

@@ -1,3 +1,4 @@
+using System.Globalization;
 using AlleRia.Graph.Abstractions.Enums;
 using AlleRia.Graph.Domain.Entities;
 using AlleRia.Graph.Domain.Services;
@@ -107,6 +108,19 @@ public class RuleTests
         Assert.False(missing.Success);
         Assert.Contains("Missing not found", missing.ErrorMessage);
         Assert.True((await evaluator.EvaluateAsync(new Rule(), context)).IsValid);
+
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            context.ContextVariables["Rate"] = 1.5;
+            context.Properties["Share"] = "1.5";
+            Assert.Equal(true, await evaluator.EvaluateExpressionAsync("${Context.Rate} < 2 && Share < 2", context));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -185,5 +199,8 @@ public class RuleTests
             renderer.Render("{PropertyKey}={Value} for ${Context.User}: ${Context.Services('Names')('lookup [Code]')} ${Context.Unknown}", context));
         Assert.Equal("Code must match ^A", renderer.RenderRuleMessage(new Rule { Expression = "^A", Message = "{PropertyKey} must match {Expression}" }, context));
         Assert.Equal(string.Empty, renderer.Render("", context));
+
+        context.Value = "${Context.User} ${Context.Services('Names')('x')}";
+        Assert.Equal("got ${Context.User} ${Context.Services('Names')('x')}", renderer.Render("got {Value}", context));
     }
 }

@@ -77,7 +77,7 @@ public class UserTests
     public async Task ExpansionFollowsDepthTypesAndWarnsOnCycles()
     {
         await using var context = await GraphDatabase.SeededContextAsync();
-        var (user, header, project, _) = await AddTreeAsync(context);
+        var (user, header, project, threads) = await AddTreeAsync(context);
         var service = ContextService(context, Users.SuperAdminId);
 
         var shallow = await service.ExpandUserContextAsync(user.Id, depth: 1);
@@ -99,6 +99,12 @@ public class UserTests
         var filtered = await service.ExpandUserContextAsync(user.Id, depth: 3, typeFilter: ["workspaces"]);
         Assert.Equal("Workspaces", Assert.Single(filtered.Root.Children).Name);
         Assert.Empty(filtered.Root.Children[0].Children);
+
+        context.Link(threads, "has.child", project);
+        await context.SaveChangesAsync();
+        var shared = await service.ExpandUserContextAsync(user.Id, depth: 2);
+        Assert.Empty(shared.Warnings);
+        Assert.Equal(new[] { "Apollo", "Apollo" }, shared.Root.Children.Select(c => Assert.Single(c.Children).Name));
 
         var super = await service.ExpandUserContextAsync();
         Assert.Equal(3, super.Root.Children.Count);
@@ -151,10 +157,12 @@ public class UserTests
     public async Task SnapshotsAreRedactedAndImportedOnlyByTheirUser()
     {
         await using var context = await GraphDatabase.SeededContextAsync();
-        var (user, _, _, _) = await AddTreeAsync(context);
+        var (user, header, _, _) = await AddTreeAsync(context);
         var service = StateService(context, user.Id);
-        await service.RefreshFromWorkItemsAsync();
+        var headerKey = header.Id.Node().Canonical;
+        (await service.RefreshFromWorkItemsAsync()).Items[headerKey].IsModified = true;
         await service.AddSyntheticEdgeAsync(user.Id.Node().Canonical, "Node:x", "groups");
+        await service.AttachEvidenceAsync(headerKey, new Evidence { PropertyId = Guid.NewGuid(), Score = 0.7 });
 
         var snapshot = await service.ExportSnapshotAsync(sanitize: true);
         var rootMetadata = (Dictionary<string, object>)((Dictionary<string, object>)snapshot.Items[snapshot.RootNodeKey])["Metadata"];
@@ -170,6 +178,9 @@ public class UserTests
         Assert.Equal(3, state.Items.Count);
         Assert.Equal("[REDACTED]", state.Root.Metadata["email"]);
         Assert.Equal("groups", Assert.Single(state.SyntheticEdges).Label);
+        Assert.Equal(0.7, Assert.Single(state.EvidenceMap[headerKey]).Score);
+        Assert.Equal(headerKey, state.WorkItemIndex[header.Id]);
+        Assert.True(state.Items[headerKey].IsModified);
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => StateService(context, Users.SuperAdminId).ImportSnapshotAsync(snapshot));
     }

@@ -39,7 +39,8 @@ public class RuleConfiguration : IEntityTypeConfiguration<Rule>
 
         entity.Property(r => r.Severity)
             .IsRequired()
-            .HasDefaultValue(1);
+            .HasDefaultValue(1)
+            .HasSentinel(1);
 
         entity.Property(r => r.Order)
             .IsRequired()

@@ -177,6 +177,13 @@ public class EmbeddingService : IEmbeddingService
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Failed to embed property {PropertyId}", property.Id);
+
+                    // Drop the vectors of this property that were added but not saved
+                    foreach (var entry in _context.ChangeTracker.Entries<PropertyVector>()
+                                 .Where(e => e.State == EntityState.Added && e.Entity.PropertyId == property.Id).ToList())
+                    {
+                        entry.State = EntityState.Detached;
+                    }
                 }
             }
 

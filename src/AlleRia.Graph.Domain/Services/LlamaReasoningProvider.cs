@@ -4,6 +4,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using System.Globalization;
 using System.Net.Http.Json;
+using System.Text.Json;
 using System.Text.Json.Serialization;
 using ExecutionContext = AlleRia.TinyTools.ExecutionContext;
 
@@ -111,7 +112,7 @@ public class LlamaReasoningProvider : ILanguageModelProvider
                 TokensUsed = response.Usage?.TotalTokens
             };
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             _logger.LogError(ex, "Error generating reasoning");
 
@@ -136,7 +137,9 @@ public class LlamaReasoningProvider : ILanguageModelProvider
                 $"{_baseUrl}/v1/models",
                 cancellationToken);
 
-            return response.IsSuccessStatusCode;
+            return response.IsSuccessStatusCode
+                && (await response.Content.ReadFromJsonAsync<JsonElement>(cancellationToken)).GetProperty("data")
+                    .EnumerateArray().Any(m => m.GetProperty("id").GetString() == _modelId);
         }
         catch
         {

@@ -386,6 +386,7 @@ public class UserContextService : IUserContextService
                 hasChildren = grandChildren.Any();
             }
 
+            visitedNodes.Remove(targetNode.Id);
             treeItem.Children = grandChildren;
             treeItem.HasChildren = hasChildren;
             treeItem.IsLeaf = !hasChildren;

@@ -217,6 +217,8 @@ public class UserStateService : IUserStateService
                     Metadata = e.Metadata
                 })
                 .ToList(),
+            WorkItemIndex = new Dictionary<Guid, string>(state.WorkItemIndex),
+            EvidenceMap = state.EvidenceMap.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.ToList()),
             Metadata = new Dictionary<string, object>()
             {
                 ["itemCount"] = state.Items.Count,
@@ -274,11 +276,14 @@ public class UserStateService : IUserStateService
 
                     if (sanitize)
                     {
+                        var masked = false;
+
                         // Check for sensitive patterns in field names
                         foreach (var pattern in sensitivePatterns)
                         {
-                            if (fieldName.Contains(pattern.Key))
+                            if (!masked && fieldName.Contains(pattern.Key))
                             {
+                                masked = true;
                                 result.SanitizedFields.Add(new SanitizedField
                                 {
                                     FieldName = kvp.Key,
@@ -290,7 +295,7 @@ public class UserStateService : IUserStateService
                         }
 
                         // Check for sensitive content patterns
-                        if (IsSensitiveField(fieldName))
+                        if (!masked && IsSensitiveField(fieldName))
                         {
                             result.SanitizedFields.Add(new SanitizedField
                             {
@@ -350,8 +355,18 @@ public class UserStateService : IUserStateService
         // Rebuild items dictionary (items are dictionaries after JSON deserialization)
         foreach (var kvp in snapshot.Items)
         {
-            var treeItem = DeserializeTreeItem(kvp.Value);
+            var treeItem = kvp.Key == snapshot.RootNodeKey ? state.Root : DeserializeTreeItem(kvp.Value);
             state.Items[kvp.Key] = treeItem;
+        }
+
+        foreach (var kvp in snapshot.WorkItemIndex)
+        {
+            state.WorkItemIndex[kvp.Key] = kvp.Value;
+        }
+
+        foreach (var kvp in snapshot.EvidenceMap)
+        {
+            state.EvidenceMap[kvp.Key] = kvp.Value.ToList();
         }
 
         // Rebuild synthetic edges (also dictionaries after JSON deserialization)
@@ -442,7 +457,10 @@ public class UserStateService : IUserStateService
             IsLeaf = true,
             HasChildren = false,
             IsExpanded = false,
-            Metadata = metadataDict
+            Metadata = metadataDict,
+            IsSynthetic = Convert.ToBoolean(GetPropertyValue(itemObj, "IsSynthetic") ?? false),
+            IsModified = Convert.ToBoolean(GetPropertyValue(itemObj, "IsModified") ?? false),
+            IsDeleted = Convert.ToBoolean(GetPropertyValue(itemObj, "IsDeleted") ?? false)
         };
     }
 

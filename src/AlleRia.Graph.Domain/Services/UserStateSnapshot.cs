@@ -1,3 +1,5 @@
+using AlleRia.Graph.Abstractions.Models;
+
 namespace AlleRia.Graph.Domain.Services;
 
 /// <summary>
@@ -35,6 +37,16 @@ public class UserStateSnapshot
     /// Gets the synthetic edges in the snapshot.
     /// </summary>
     public required List<object> SyntheticEdges { get; init; }
+
+    /// <summary>
+    /// Gets the canonical keys of the work items by node id.
+    /// </summary>
+    public Dictionary<Guid, string> WorkItemIndex { get; init; } = [];
+
+    /// <summary>
+    /// Gets the evidence attached to tree items, by canonical key.
+    /// </summary>
+    public Dictionary<string, List<Evidence>> EvidenceMap { get; init; } = [];
 
     /// <summary>
     /// Gets additional metadata for the snapshot.

@@ -101,7 +101,7 @@ public class QwenCodeProvider : ILanguageModelProvider
                 TokensUsed = result.Usage?.TotalTokens
             };
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             _logger.LogError(ex, "Error generating code");
             return new LanguageModelResponse
@@ -119,7 +119,9 @@ public class QwenCodeProvider : ILanguageModelProvider
         try
         {
             var response = await _httpClient.GetAsync($"{_baseUrl}/v1/models", cancellationToken);
-            return response.IsSuccessStatusCode;
+            return response.IsSuccessStatusCode
+                && (await response.Content.ReadFromJsonAsync<JsonElement>(cancellationToken)).GetProperty("data")
+                    .EnumerateArray().Any(m => m.GetProperty("id").GetString() == _modelId);
         }
         catch
         {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using AlleRia.Graph.Domain.Entities;
 using NCalc;
@@ -140,7 +141,7 @@ public partial class RuleEvaluator : IRuleEvaluator
             null => "null",
             string s => $"'{s.Replace("\\", "\\\\").Replace("'", "\\'")}'",
             bool b => b.ToString().ToLowerInvariant(),
-            _ => value.ToString() ?? "null"
+            _ => Convert.ToString(value, CultureInfo.InvariantCulture) ?? "null"
         };
     }
 
@@ -157,7 +158,7 @@ public partial class RuleEvaluator : IRuleEvaluator
                 return value;
             case string s when int.TryParse(s, out var i):
                 return i;
-            case string s when double.TryParse(s, out var d):
+            case string s when double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d):
                 return d;
             case string s when bool.TryParse(s, out var b):
                 return b;

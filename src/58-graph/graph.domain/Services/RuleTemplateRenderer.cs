@@ -29,7 +29,6 @@ public partial class RuleTemplateRenderer : IRuleTemplateRenderer
         
         // Replace tokens
         result = result.Replace("{PropertyKey}", context.PropertyName ?? "");
-        result = result.Replace("{Value}", context.Value?.ToString() ?? "");
         result = result.Replace("{Expression}", context.Expression ?? "");
         
         // Replace context variables ${Context.Variable}
@@ -61,6 +60,9 @@ public partial class RuleTemplateRenderer : IRuleTemplateRenderer
                 return match.Value;
             });
         }
+
+        // The value goes in last, so that it is never read as a template
+        result = result.Replace("{Value}", context.Value?.ToString() ?? "");
         
         return result;
     }

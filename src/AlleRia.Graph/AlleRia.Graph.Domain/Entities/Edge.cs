@@ -55,7 +55,7 @@ namespace AlleRia.Graph.Domain.Entities
         public Dictionary<string, string> Properties
         {
             get => EdgeProperties
-                .GroupBy(p => p.Key)
+                .GroupBy(p => p.Key, StringComparer.OrdinalIgnoreCase)
                 .Select(g => g.First())
                 .ToDictionary(
                     p => p.Key,

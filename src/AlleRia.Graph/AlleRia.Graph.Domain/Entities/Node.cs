@@ -85,7 +85,7 @@ namespace AlleRia.Graph.Domain.Entities
             {
                 var kv = Properties
                     .Where(p => p.IsActive)
-                    .GroupBy(p => p.Name)
+                    .GroupBy(p => p.Name, StringComparer.OrdinalIgnoreCase)
                     .Select(g => g.FirstOrDefault())
                     .ToDictionary(
                         p => p.Name,
@@ -101,6 +101,7 @@ namespace AlleRia.Graph.Domain.Entities
                 if (existing != null)
                 {
                     existing.Value = value;
+                    existing.IsActive = true;
                     return;
                 }
 
