@@ -131,11 +131,11 @@ namespace AlleRia.Graph.Domain.Entities
                 return (T)Convert.ChangeType(val, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
 
-            var prop2 = Properties
+            var nodeProperty = Properties
                             .Where(p => p.IsActive)
                             .FirstOrDefault(p => p.Name.Equals(key, StringComparison.OrdinalIgnoreCase));
 
-            var value = prop2?.Value;
+            var value = nodeProperty?.Value;
 
             if (string.IsNullOrWhiteSpace(value))
             {

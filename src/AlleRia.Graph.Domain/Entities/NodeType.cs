@@ -8,7 +8,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using AlleRia.Graph.Abstractions.Enums;
 using AlleRia.Graph.Abstractions.Interfaces;
-using Key = System.ComponentModel.DataAnnotations.KeyAttribute;
 
 namespace AlleRia.Graph.Domain.Entities;
 
@@ -30,7 +29,7 @@ public class NodeType : INodeType
     /// Gets or sets the unique identifier (path) for the node type.
     /// For instance: "location.district.subdistrict.center".
     /// </summary>
-    [@Key]
+    [Key]
     [MaxLength(100)]
     [Description("Is the node type id.")]
     public string Id { get; set; } = "new";

@@ -65,10 +65,10 @@ public partial class RuleEvaluator : IRuleEvaluator
         var processedExpression = PreprocessExpression(expression, context);
         
         // Create NCalc expression
-        var expression_obj = new AsyncExpression(processedExpression);
+        var ncalcExpression = new AsyncExpression(processedExpression);
         
         // Resolve parameters from the properties
-        expression_obj.EvaluateParameterAsync += (name, args) =>
+        ncalcExpression.EvaluateParameterAsync += (name, args) =>
         {
             if (context.Properties.TryGetValue(name, out var value))
             {
@@ -82,7 +82,7 @@ public partial class RuleEvaluator : IRuleEvaluator
         };
 
         // Evaluate
-        return await expression_obj.EvaluateAsync();
+        return await ncalcExpression.EvaluateAsync();
     }
 
     /// <summary>
