@@ -168,6 +168,6 @@ public class NodeTypeSeeder
 
         _context.Edges.AddRange(headerEdges);
         await _context.SaveChangesAsync(cancellationToken);
-        _logger.LogInformation("Seeded SuperAdmin user with {HeaderCount} header nodes", 3);
+        _logger.LogInformation("Seeded SuperAdmin user with {HeaderCount} header nodes", headerEdges.Length);
     }
 }

@@ -220,7 +220,6 @@ public class UserContextService : IUserContextService
 
     /// <summary>
     /// Expands the user's context tree with configurable depth.
-    /// Spec ref: User Root spec — "User Context Service"
     /// </summary>
     public async Task<ExpandedTreeResponse> ExpandUserContextAsync(
         Guid? userId = null,
@@ -365,12 +364,11 @@ public class UserContextService : IUserContextService
             if (isAtMaxDepth)
             {
                 // Check if node has children without loading them
-                var hasChildrenCheck = await _context.Edges
+                hasChildren = await _context.Edges
                     .AnyAsync(e => e.SourceId == targetNode.Id && 
                                   e.IsActive && 
                                   e.Label == "has.child",
                              cancellationToken);
-                hasChildren = hasChildrenCheck;
             }
             else
             {

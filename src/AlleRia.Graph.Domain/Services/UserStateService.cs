@@ -107,8 +107,6 @@ public class UserStateService : IUserStateService
     /// </summary>
     public async Task AddSyntheticEdgeAsync(string sourceKey, string targetKey, string label, double weight = 0.0, CancellationToken cancellationToken = default)
     {
-        await Task.CompletedTask;
-
         var state = await GetUserStateAsync(cancellationToken);
 
         var syntheticEdge = new SyntheticEdge
@@ -145,8 +143,6 @@ public class UserStateService : IUserStateService
     /// </summary>
     public async Task AttachEvidenceAsync(string treeItemKey, Evidence evidence, CancellationToken cancellationToken = default)
     {
-        await Task.CompletedTask;
-
         var state = await GetUserStateAsync(cancellationToken);
 
         if (!state.EvidenceMap.ContainsKey(treeItemKey))
@@ -184,8 +180,6 @@ public class UserStateService : IUserStateService
     /// </summary>
     public async Task<UserStateSnapshot> ExportSnapshotAsync(bool sanitize = true, CancellationToken cancellationToken = default)
     {
-        await Task.CompletedTask;
-
         var state = await GetUserStateAsync(cancellationToken);
 
         // Validate and sanitize before export
@@ -206,7 +200,7 @@ public class UserStateService : IUserStateService
             RootNodeKey = state.Root.Id.Canonical,
             Items = state.Items.ToDictionary(
                 kvp => kvp.Key,
-                kvp => (object)SerializeTreeItem(kvp.Value, sanitize, validationResult)),
+                kvp => SerializeTreeItem(kvp.Value, sanitize, validationResult)),
             SyntheticEdges = deduplicatedSyntheticEdges
                 .Select(e => (object)new
                 {
@@ -272,7 +266,6 @@ public class UserStateService : IUserStateService
                 foreach (var kvp in item.Metadata)
                 {
                     var fieldName = kvp.Key.ToLowerInvariant();
-                    var value = kvp.Value?.ToString() ?? "";
 
                     if (sanitize)
                     {

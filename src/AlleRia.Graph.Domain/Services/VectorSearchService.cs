@@ -36,7 +36,7 @@ namespace AlleRia.Graph.Domain.Services
             var query = _context.PropertyVectors.Include(pv => pv.Property).AsQueryable();
 
             if (discriminator.HasValue)
-                query = query.Where(pv => (int)pv.Property.Discriminator == (int)discriminator.Value);
+                query = query.Where(pv => pv.Property.Discriminator == discriminator.Value);
 
             var results = await query
                 .Select(pv => new VectorSearchResult
