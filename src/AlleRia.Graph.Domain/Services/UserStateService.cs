@@ -274,7 +274,7 @@ public class UserStateService : IUserStateService
                         // Check for sensitive patterns in field names
                         foreach (var pattern in sensitivePatterns)
                         {
-                            if (!masked && fieldName.Contains(pattern.Key))
+                            if (fieldName.Contains(pattern.Key))
                             {
                                 masked = true;
                                 result.SanitizedFields.Add(new SanitizedField
@@ -284,6 +284,7 @@ public class UserStateService : IUserStateService
                                     Action = "masked",
                                     Location = "TreeItem: " + item.Name
                                 });
+                                break;
                             }
                         }
 
